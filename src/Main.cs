@@ -55,7 +55,7 @@ public class Main : MonoBehaviour{
 	private float progressCount;
 
 	private void Awake() {
-
+		_instance = this;
 	}
 
 	// Use this for initialization
