@@ -163,7 +163,6 @@ public class Main : MonoBehaviour{
 										aList.Add(map);
 										GameObject listItem = Add2ListView("RecorderItem", map);
 										currListItemsGO.Add(listItem);
-										AndroidJNI.DeleteLocalRef(object1Ptr);
 									}
 								}finally{
 									if(object1 != null)
@@ -226,9 +225,7 @@ public class Main : MonoBehaviour{
 	private int getIntFormAndroidObject(AndroidJavaObject androidObject, int value){
 		ArrayList intPtrList = new ArrayList();	//DeleteLocalRef
 		IntPtr object1Ptr = androidObject.GetRawObject();
-		intPtrList.Add(object1Ptr);
 		IntPtr GetStringMethodId = AndroidJNI.GetMethodID(object1Ptr, "get", "(I;)I");
-		intPtrList.Add(GetStringMethodId);
 		jvalue[] parmsGetString = new jvalue[1];
 		parmsGetString[0].i = value;
 		int result = AndroidJNI.CallIntMethod(object1Ptr, GetStringMethodId, parmsGetString);
@@ -246,7 +243,6 @@ public class Main : MonoBehaviour{
 		intPtrList.Add (valuesClass);
 		IntPtr GetStringMethodId = AndroidJNI.GetMethodID(valuesClass, "getAsString", "(Ljava/lang/String;)Ljava/lang/String;");
 
-		intPtrList.Add (GetStringMethodId);
 		jvalue[] parmsGetString = new jvalue[1];
 
 		IntPtr values = AndroidJNI.NewStringUTF(value);

@@ -304,9 +304,11 @@ namespace UnityEngine {
 		public IntPtr l;
 	}
 
-	// JNI over a table of handles; IntPtr.Zero is Java's null.
+	// JNI over a table of handles; IntPtr.Zero is Java's null. As under checked JNI, DeleteLocalRef
+	// aborts on anything but a live local reference: not a wrapper's own reference, nor a method ID.
 	public static class AndroidJNI {
 		static Dictionary<IntPtr, object> refs = new Dictionary<IntPtr, object>();
+		static HashSet<IntPtr> locals = new HashSet<IntPtr>();
 		static long last;
 
 		internal static IntPtr Ref(object o) {
@@ -317,11 +319,17 @@ namespace UnityEngine {
 			return handle;
 		}
 
-		public static IntPtr FindClass(string name) { return Ref(typeof(AndroidJNI).Assembly.GetType(name.Replace('/', '.'), true)); }
+		static IntPtr Local(object o) {
+			IntPtr handle = Ref(o);
+			locals.Add(handle);
+			return handle;
+		}
+
+		public static IntPtr FindClass(string name) { return Local(typeof(AndroidJNI).Assembly.GetType(name.Replace('/', '.'), true)); }
 
 		public static IntPtr GetMethodID(IntPtr clazz, string name, string signature) { return Ref(((Type)refs[clazz]).GetMethod(name)); }
 
-		public static IntPtr NewStringUTF(string s) { return Ref(s); }
+		public static IntPtr NewStringUTF(string s) { return Local(s); }
 
 		public static string GetStringUTFChars(IntPtr s) { return s == IntPtr.Zero ? null : (string)refs[s]; }
 
@@ -334,11 +342,15 @@ namespace UnityEngine {
 			return m.Invoke(refs[obj], values);
 		}
 
-		public static IntPtr CallObjectMethod(IntPtr obj, IntPtr methodID, jvalue[] args) { return Ref(Invoke(obj, methodID, args)); }
+		public static IntPtr CallObjectMethod(IntPtr obj, IntPtr methodID, jvalue[] args) { return Local(Invoke(obj, methodID, args)); }
 
 		public static int CallIntMethod(IntPtr obj, IntPtr methodID, jvalue[] args) { return (int)Invoke(obj, methodID, args); }
 
-		public static void DeleteLocalRef(IntPtr obj) { refs.Remove(obj); }
+		public static void DeleteLocalRef(IntPtr obj) {
+			if (!locals.Remove(obj))
+				throw new InvalidOperationException("JNI DeleteLocalRef called with an invalid local reference");
+			refs.Remove(obj);
+		}
 
 		public static void DeleteGlobalRef(IntPtr obj) { refs.Remove(obj); }
 	}
