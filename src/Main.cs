@@ -6,7 +6,7 @@ using System;
 
 public class Main : MonoBehaviour{
 
-	private static int ftpNum = 0;
+	private static int frameNum = 0;
 
 	private int SDKVersion ;
 
@@ -61,9 +61,9 @@ public class Main : MonoBehaviour{
 	// Use this for initialization
 	void  Start () {
 		BaseHelp.Log("unity onStart");
-		GameObject isSet = GameObject.Find("ListView");
-		grid = isSet.GetComponent<UIGrid>();
-		panel = isSet.GetComponent<UIPanel>();
+		GameObject listView = GameObject.Find("ListView");
+		grid = listView.GetComponent<UIGrid>();
+		panel = listView.GetComponent<UIPanel>();
 		// Example: on a 1280-pixel-high screen the clip height is 0.796875 * 1280 = 1020.
 		panel.clipRange = new Vector4(0, 0, Screen.width, 0.796875f * Screen.height);
 
@@ -79,12 +79,12 @@ public class Main : MonoBehaviour{
 
 		// A rebuild requested by upListData runs on the sixth frame after the request. Destroy
 		// only takes effect at the end of a frame, so by then the cleared rows are gone before new
-		// ones are added. ftpNum is static, so all instances share this counter.
+		// ones are added. frameNum is static, so all instances share this counter.
 		if(upListViewDateNow){
-			ftpNum++;
-			if(ftpNum > 5){
+			frameNum++;
+			if(frameNum > 5){
 				upListViewDateNow = false;
-				ftpNum = 0;
+				frameNum = 0;
 				upListViewDate();
 			}
 		}
@@ -448,15 +448,15 @@ public class Main : MonoBehaviour{
 	}
 
 	void UpLocalTime(string time){
-		GameObject forReal = GameObject.Find("Recorder2");
+		GameObject recorder = GameObject.Find("Recorder2");
 		// Time and volume are forwarded only while Recorder2 exists and is active.
-		if(forReal != null && forReal.active){
+		if(recorder != null && recorder.active){
 			Messenger<string>.Broadcast("upTime", time);
 		}
 	}
 	void UpLocalVol(string vol){
-		GameObject forReal = GameObject.Find("Recorder2");
-		if(forReal != null && forReal.active){
+		GameObject recorder = GameObject.Find("Recorder2");
+		if(recorder != null && recorder.active){
 			Messenger<string>.Broadcast("upVol", vol);
 		}
 	}
