@@ -23,10 +23,10 @@ public class Main : MonoBehaviour{
 			return _instance;
 		}
 	}
-	private static ArrayList aList;
+	private static ArrayList listViewData;
 
 	public static ArrayList getListViewData(){
-		return aList;
+		return listViewData;
 	}
 
 	private ArrayList currListItemsGO;
@@ -117,7 +117,7 @@ public class Main : MonoBehaviour{
 					try{
 						AndroidJavaObject mCalendar = calendar.CallStatic<AndroidJavaObject>("getInstance");
 						try{
-							// Requires upListData to have created aList and currListItemsGO first.
+							// Requires upListData to have created listViewData and currListItemsGO first.
 							// long.Parse throws if the record date is missing or not a number.
 							for(int i = 0; i < count; i++){
 								AndroidJavaObject object1 = cursor.Call<AndroidJavaObject>("get", i);
@@ -160,7 +160,7 @@ public class Main : MonoBehaviour{
 										map.Add (colName[8], callRecLat);
 										map.Add (colName[9], callRecLon);
 										map.Add (colName[10], callPhone);
-										aList.Add(map);
+										listViewData.Add(map);
 										GameObject listItem = Add2ListView("RecorderItem", map);
 										currListItemsGO.Add(listItem);
 									}
@@ -197,21 +197,21 @@ public class Main : MonoBehaviour{
 	public void upListData(string data){
 		BaseHelp.Log("unity upListData");
 		// Only a non-empty string triggers a rebuild. Its content is never read, because the rows
-		// come from getCurrentList. If the first call is empty, aList stays null and
+		// come from getCurrentList. If the first call is empty, listViewData stays null and
 		// getListViewData returns null.
 		if(data != null && !data.Equals(string.Empty)){
-			if(aList == null)
-				aList = new ArrayList();
+			if(listViewData == null)
+				listViewData = new ArrayList();
 			else
-				aList.Clear();
+				listViewData.Clear();
 			if(currListItemsGO == null)
 				currListItemsGO = new ArrayList();
 			else
 				clearItemsGO();
 			upListViewDateNow = true;
 		}else{
-			if(aList != null)
-				aList.Clear();
+			if(listViewData != null)
+				listViewData.Clear();
 			if(currListItemsGO != null){
 				clearItemsGO();
 				
@@ -316,7 +316,7 @@ public class Main : MonoBehaviour{
 	
 	private GameObject Add2ListView(string ViewName, Dictionary<string, string> map){
 		GameObject o = NGUITools.AddChild(GameObject.Find("ListView"), (GameObject)Resources.Load(ViewName));
-		// Each row is named after its position, which is also its index in aList. Both are
+		// Each row is named after its position, which is also its index in listViewData. Both are
 		// appended together, and count is reset to 0 in clearItemsGO. OnButton, OnDes and
 		// showOperate parse this name to look up the row, so the two orders must stay in step.
 		o.name = count + string.Empty;		//set Item Id
@@ -399,7 +399,7 @@ public class Main : MonoBehaviour{
 		UISysFontLabel label = operate.transform.FindChild("phoneNum/Label").GetComponent<UISysFontLabel>();
 		int index = int.Parse(sender.transform.parent.name);
 		string phoneNum;
-		((Dictionary<string, string>)aList[index]).TryGetValue(colName[10], out phoneNum);
+		((Dictionary<string, string>)listViewData[index]).TryGetValue(colName[10], out phoneNum);
 		if(phoneNum != null)
 			label.Text = phoneNum;
 		else
@@ -413,7 +413,7 @@ public class Main : MonoBehaviour{
 	private void OnDes(GameObject sender){
 		int index = int.Parse(sender.transform.parent.name);
 		string callRecPath;
-		Dictionary<string, string> map = (Dictionary<string, string>)aList[index];
+		Dictionary<string, string> map = (Dictionary<string, string>)listViewData[index];
 		map.TryGetValue(colName[4], out callRecPath);
 		// A row with no file path starts no playback.
 		if(callRecPath != null && !callRecPath.Equals(string.Empty)){
