@@ -110,25 +110,25 @@ public class Main : MonoBehaviour{
 		try {
 			AndroidJavaObject jo = jc.GetStatic<AndroidJavaObject>("currentActivity");
 			try{
-				AndroidJavaObject cursor = jo.Call<AndroidJavaObject>("getCurrentList");
+				AndroidJavaObject records = jo.Call<AndroidJavaObject>("getCurrentList");
 				try{
-					int count = cursor.Call<int>("size");
+					int recordCount = records.Call<int>("size");
 					AndroidJavaClass calendar = new AndroidJavaClass("java.util.Calendar");
 					try{
 						AndroidJavaObject mCalendar = calendar.CallStatic<AndroidJavaObject>("getInstance");
 						try{
 							// Requires upListData to have created listViewData and currListItemsGO first.
 							// long.Parse throws if the record date is missing or not a number.
-							for(int i = 0; i < count; i++){
-								AndroidJavaObject object1 = cursor.Call<AndroidJavaObject>("get", i);
+							for(int i = 0; i < recordCount; i++){
+								AndroidJavaObject record = records.Call<AndroidJavaObject>("get", i);
 								try{
 									Dictionary<string, string> map = new Dictionary<string, string>();
 									{	
-										IntPtr object1Ptr = object1.GetRawObject();
-										string callTime = getStringFormAndroidObjectIntptr(object1Ptr, KEY_RECORDDATETIME);		//call time
-										string callName = getStringFormAndroidObjectIntptr(object1Ptr, KEY_NAME);		// real name
-										string callPhone = getStringFormAndroidObjectIntptr(object1Ptr, KEY_PHONENUM);		// callphone number
-										string call = getStringFormAndroidObjectIntptr(object1Ptr, KEY_ORIENT);		//orientation
+										IntPtr recordPtr = record.GetRawObject();
+										string callTime = getStringFormAndroidObjectIntptr(recordPtr, KEY_RECORDDATETIME);		//call time
+										string callName = getStringFormAndroidObjectIntptr(recordPtr, KEY_NAME);		// real name
+										string callPhone = getStringFormAndroidObjectIntptr(recordPtr, KEY_PHONENUM);		// callphone number
+										string orientation = getStringFormAndroidObjectIntptr(recordPtr, KEY_ORIENT);		//orientation
 										mCalendar.Call("setTimeInMillis", long.Parse(callTime));
 										//Calendar.YEAR, Calendar.MONTH + 1, Calendar.DAY_OF_MONTH, Calendar.HOUR_OF_DAY, Calendar.MINUTE, Calendar.SECOND
 										string datetime = mCalendar.Call<int>("get", 1) + "-" + (mCalendar.Call<int>("get", 2) + 1) + "-" + mCalendar.Call<int>("get", 5)
@@ -139,18 +139,18 @@ public class Main : MonoBehaviour{
 											map.Add (colName[0], callPhone);
 										else
 											map.Add (colName[0], callName);
-										string callRecID = getStringFormAndroidObjectIntptr(object1Ptr, KEY_ID); 			// id
-										string callRecPath = getStringFormAndroidObjectIntptr(object1Ptr, KEY_FILEPATH); 			// file path
-										string relName = getStringFormAndroidObjectIntptr(object1Ptr, KEY_NAME);		// real name
-										string delTag = getStringFormAndroidObjectIntptr(object1Ptr, KEY_DELFLAG);		// Delete flag
-										string recTime = getStringFormAndroidObjectIntptr(object1Ptr, KEY_RECORDTIME) + "S";		// rec time
-										string callRecLat = getStringFormAndroidObjectIntptr(object1Ptr, KEY_RECORDLATITUDE);		// rec latitude
-										string callRecLon = getStringFormAndroidObjectIntptr(object1Ptr, KEY_RECORDLONGITUDE);		// rec longitude
+										string callRecID = getStringFormAndroidObjectIntptr(recordPtr, KEY_ID); 			// id
+										string callRecPath = getStringFormAndroidObjectIntptr(recordPtr, KEY_FILEPATH); 			// file path
+										string relName = getStringFormAndroidObjectIntptr(recordPtr, KEY_NAME);		// real name
+										string delTag = getStringFormAndroidObjectIntptr(recordPtr, KEY_DELFLAG);		// Delete flag
+										string recTime = getStringFormAndroidObjectIntptr(recordPtr, KEY_RECORDTIME) + "S";		// rec time
+										string callRecLat = getStringFormAndroidObjectIntptr(recordPtr, KEY_RECORDLATITUDE);		// rec latitude
+										string callRecLon = getStringFormAndroidObjectIntptr(recordPtr, KEY_RECORDLONGITUDE);		// rec longitude
 										// Dictionary.Add throws on a duplicate key, so each
 										// colName entry must be added once and the names must stay
 										// distinct. The other methods read these keys by index, so
 										// reordering colName changes which field they get.
-										map.Add (colName[1], call);
+										map.Add (colName[1], orientation);
 										map.Add (colName[2], datetime);
 										map.Add (colName[3], callRecID);
 										map.Add (colName[4], callRecPath);
@@ -165,8 +165,8 @@ public class Main : MonoBehaviour{
 										currListItemsGO.Add(listItem);
 									}
 								}finally{
-									if(object1 != null)
-										object1.Dispose();
+									if(record != null)
+										record.Dispose();
 								}
 							}
 						}finally{
@@ -178,8 +178,8 @@ public class Main : MonoBehaviour{
 							calendar.Dispose();
 					}
 				}finally{
-					if(cursor != null)
-						cursor.Dispose();
+					if(records != null)
+						records.Dispose();
 				}
 			}finally{
 				if (jo != null){
