@@ -224,11 +224,11 @@ public class Main : MonoBehaviour{
 	 * */
 	private int getIntFormAndroidObject(AndroidJavaObject androidObject, int value){
 		ArrayList intPtrList = new ArrayList();	//DeleteLocalRef
-		IntPtr object1Ptr = androidObject.GetRawObject();
-		IntPtr GetStringMethodId = AndroidJNI.GetMethodID(object1Ptr, "get", "(I;)I");
-		jvalue[] parmsGetString = new jvalue[1];
-		parmsGetString[0].i = value;
-		int result = AndroidJNI.CallIntMethod(object1Ptr, GetStringMethodId, parmsGetString);
+		IntPtr objectPtr = androidObject.GetRawObject();
+		IntPtr GetIntMethodId = AndroidJNI.GetMethodID(objectPtr, "get", "(I;)I");
+		jvalue[] parmsGetInt = new jvalue[1];
+		parmsGetInt[0].i = value;
+		int result = AndroidJNI.CallIntMethod(objectPtr, GetIntMethodId, parmsGetInt);
 		DeleteLocalRef (intPtrList);
 		return result;
 	}
@@ -236,7 +236,7 @@ public class Main : MonoBehaviour{
 	/*
 	 * 	获取android object中string型的数据
 	 * */
-	private string getStringFormAndroidObjectIntptr(IntPtr contentValuesPtr, string value){
+	private string getStringFormAndroidObjectIntptr(IntPtr contentValuesPtr, string key){
 
 		ArrayList intPtrList = new ArrayList();	//DeleteLocalRef
 		IntPtr valuesClass = AndroidJNI.FindClass("android.content.ContentValues");
@@ -245,14 +245,14 @@ public class Main : MonoBehaviour{
 
 		jvalue[] parmsGetString = new jvalue[1];
 
-		IntPtr values = AndroidJNI.NewStringUTF(value);
-		intPtrList.Add(values);
-		parmsGetString[0].l = values;
-		IntPtr filePathPtr = AndroidJNI.CallObjectMethod(contentValuesPtr, GetStringMethodId, parmsGetString);
-		intPtrList.Add(filePathPtr);
+		IntPtr keyPtr = AndroidJNI.NewStringUTF(key);
+		intPtrList.Add(keyPtr);
+		parmsGetString[0].l = keyPtr;
+		IntPtr valuePtr = AndroidJNI.CallObjectMethod(contentValuesPtr, GetStringMethodId, parmsGetString);
+		intPtrList.Add(valuePtr);
 		// The Java string is copied into a managed string before its local reference is released
 		// below.
-		string result = AndroidJNI.GetStringUTFChars(filePathPtr);
+		string result = AndroidJNI.GetStringUTFChars(valuePtr);
 		DeleteLocalRef (intPtrList);
 		return result;
 	}
