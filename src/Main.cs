@@ -324,15 +324,15 @@ public class Main : MonoBehaviour{
 		o.transform.localScale = new Vector3(1, 1, 1);			//set Item's vision
 		UIEventListener.Get (o.transform.FindChild ("Button").gameObject).onClick = OnButton;
 		UIEventListener.Get (o.transform.FindChild ("des").gameObject).onClick = OnDes;
-		string callName;
-		map.TryGetValue(colName[1], out callName);
-		if(callName != null){
+		string orientation;
+		map.TryGetValue(colName[1], out orientation);
+		if(orientation != null){
 			// Any other direction hides the icon. A missing direction leaves the prefab's icon as
 			// it is.
-			if(callName.Equals("incoming")){
+			if(orientation.Equals("incoming")){
 				UISprite sprite = o.transform.FindChild("InOut").gameObject.GetComponent<UISprite>();
 				sprite.spriteName = "lanj";
-			}else if(callName.Equals("outgoing")){
+			}else if(orientation.Equals("outgoing")){
 				UISprite sprite = o.transform.FindChild("InOut").gameObject.GetComponent<UISprite>();
 				sprite.spriteName = "lvj";
 			}else{
@@ -342,11 +342,11 @@ public class Main : MonoBehaviour{
 
 		string phoneNum;
 		map.TryGetValue(colName[10], out phoneNum);
-		UISysFontLabel name = o.transform.FindChild("PhoneNo").gameObject.GetComponent<UISysFontLabel>();
+		UISysFontLabel phoneLabel = o.transform.FindChild("PhoneNo").gameObject.GetComponent<UISysFontLabel>();
 		if(phoneNum != null){
-			name.Text = phoneNum;
+			phoneLabel.Text = phoneNum;
 		}else{
-			name.Text = "Unkwon";
+			phoneLabel.Text = "Unkwon";
 		}
 
 		string callTime;
@@ -356,11 +356,11 @@ public class Main : MonoBehaviour{
 		map.TryGetValue(colName[2], out callTime);
 		time.Text = callTime + "  " + recTime;
 
-		string desCallName;
-		map.TryGetValue(colName[6], out desCallName);
+		string desText;
+		map.TryGetValue(colName[6], out desText);
 		UISysFontLabel des = o.transform.FindChild("Marks").gameObject.GetComponent<UISysFontLabel>();
 		// An empty or "0" note is shown as "No Marks".
-		des.Text = desCallName != null && !desCallName.Equals(string.Empty) && !desCallName.Equals("0") ? desCallName : "No Marks";
+		des.Text = desText != null && !desText.Equals(string.Empty) && !desText.Equals("0") ? desText : "No Marks";
 		count++;
 		o.SendMessage("Update");
 		GridReposition();
