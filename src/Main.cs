@@ -498,11 +498,11 @@ public class Main : MonoBehaviour{
 	void UpPlayProgress(string progress){
 		// Parsed before the row check, so a non-numeric value throws even when nothing is playing.
 		// NGUI slider values run from 0 to 1.
-		float i = float.Parse(progress);
+		float value = float.Parse(progress);
 		if(currentPlay != null && currentPlay.active){
 			// The bar is looked up on the tapped row, which is the parent of the "des" button.
 			UISlider slider = currentPlay.transform.parent.FindChild("Progress Bar").GetComponent<UISlider>();
-			slider.sliderValue = i;
+			slider.sliderValue = value;
 		}
 	}
 
