@@ -550,9 +550,7 @@ public class Main : MonoBehaviour{
 		listView.transform.SendMessage("Update");
 
 		//ad show
-		float arg0 = 0;
 		// The ad's vertical argument is 132 on a 1280-pixel-high screen.
-		float arg1 = 0.103125f * Screen.height;
-		BaseHelp.CallAndroidMethod("showADS", arg0, arg1);
+		BaseHelp.CallAndroidMethod("showADS", 0f, 0.103125f * Screen.height);
 	}
 }
